@@ -47,6 +47,8 @@ namespace Samples
 			Guid clsid = new Guid("{F3287520-BBA3-11D0-9BDC-00A0C922E703}");
 			iisIPSecurity = Type.GetTypeFromCLSID (clsid);
 			ipSecurity = Marshal.GetTypedObjectForIUnknown (unknownValue,iisIPSecurity);
+			// The rebound object holds its own reference; release the one GetIUnknownForObject added.
+			Marshal.Release (unknownValue);
 		}
 
 		/// <summary>
