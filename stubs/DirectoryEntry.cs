@@ -9,7 +9,7 @@ using System.Runtime.InteropServices;
 
 namespace System.DirectoryServices
 {
-	public class DirectoryEntry
+	public class DirectoryEntry : System.ComponentModel.Component
 	{
 		static Hashtable stored = new Hashtable();
 

@@ -1,4 +1,5 @@
 using System;
+using System.DirectoryServices;
 using System.Reflection;
 using System.Windows.Forms;
 using Samples;
@@ -69,6 +70,13 @@ namespace WebIPSetting.Tests
 				Assert.Throws<ArgumentException>(() => GetSecurityObject(form, "IIS://localhost/msftpsvc/1/root"));
 				Assert.NotNull(GetSecurityObject(form, "IIS://localhost/w3svc/1/root"));
 			}
+
+			// Disposing the wrapper releases the entry it was handed.
+			DirectoryEntry entry = new DirectoryEntry("IIS://localhost/w3svc/1/root");
+			bool released = false;
+			entry.Disposed += delegate { released = true; };
+			new IIsIPSecurity(entry).Dispose();
+			Assert.True(released);
 		}
 	}
 }

@@ -10,7 +10,7 @@ namespace Samples
 	/// This class demonstrates access and modification of IP restrictions
 	/// for IIS ADSI Objects.
 	/// </summary>
-	public class IIsIPSecurity
+	public class IIsIPSecurity : IDisposable
 	{
 		/// <summary>
 		/// The ADSI object for a web site or directory; Put and SetInfo on it persist the edited
@@ -49,6 +49,14 @@ namespace Samples
 			ipSecurity = Marshal.GetTypedObjectForIUnknown (unknownValue,iisIPSecurity);
 			// The rebound object holds its own reference; release the one GetIUnknownForObject added.
 			Marshal.Release (unknownValue);
+		}
+
+		/// <summary>
+		/// Releases the ADSI entry handed to the constructor.
+		/// </summary>
+		public void Dispose()
+		{
+			entry.Dispose();
 		}
 
 		/// <summary>

@@ -158,11 +158,12 @@ namespace WebIPSetting
 		}
 		void UpdateForm ( string adPath )
 		{
+			IIsIPSecurity ipSec = null;
 			try
 			{
 
 				ArrayList ips;
-				IIsIPSecurity ipSec = GetSecurityObject(adPath);
+				ipSec = GetSecurityObject(adPath);
 				// Only the exception list matching the default mode is shown: denied IPs when all
 				// are granted, granted IPs when all are denied.
 				if (ipSec.GrantByDefault)
@@ -188,6 +189,11 @@ namespace WebIPSetting
 				MessageBox.Show ( "Could not get Active Directory object for\n" + adPath +
  					   "\nPlease confirm it is a valid URL on the local web server" );	
 			}
+			finally
+			{
+				if ( ipSec != null )
+					ipSec.Dispose ( );
+			}
 		}
 
 
@@ -205,8 +211,17 @@ namespace WebIPSetting
 		{
 			DirectoryEntry root = new DirectoryEntry ( Path );
 
-			IIsIPSecurity ips = new IIsIPSecurity(root);
-			return ips;
+			try
+			{
+				IIsIPSecurity ips = new IIsIPSecurity(root);
+				return ips;
+			}
+			catch
+			{
+				// A refused entry is released here; an accepted one is released by the wrapper.
+				root.Dispose ( );
+				throw;
+			}
 		}
 		private void button1_Click(object sender, System.EventArgs e)
 		{
@@ -260,9 +275,9 @@ namespace WebIPSetting
 			statusBar.Text = "Updating virtual directory IP setting...";
 			if (VerifyPath(path))
 			{
+				IIsIPSecurity ipSec = null;
 				try
 				{
-					IIsIPSecurity ipSec;
 					try
 					{
 						ipSec = GetSecurityObject(path);
@@ -322,6 +337,11 @@ namespace WebIPSetting
 					MessageBox.Show ("The IP list is not valid.\nIPs must be listed in the form <IP>,<Mask>" +
 						"\ne.g. 127.0.0.1,255.255.255.255\n\nDuplicate IP addresses are also invalid.\n" +
 						"Verify the subnet masks for IP overlap.");
+				}
+				finally
+				{
+					if ( ipSec != null )
+						ipSec.Dispose ( );
 				}
 
 				// Reloads from the server so the form shows what was actually stored, even after a
