@@ -140,14 +140,14 @@ namespace Samples
 		{
 			get
 			{
-				object ips = iisIPSecurity.InvokeMember ("DomainDeny",BindingFlags.GetProperty,null,ipSecurity,new object[0]);
-				return new ArrayList( (ICollection)ips );
+				object values = iisIPSecurity.InvokeMember ("DomainDeny",BindingFlags.GetProperty,null,ipSecurity,new object[0]);
+				return new ArrayList( (ICollection)values );
 			}
 			set
 			{
-				object [] ips = new Object[value.Count];
-				value.CopyTo(ips);
-				iisIPSecurity.InvokeMember ("DomainDeny",BindingFlags.SetProperty,null,ipSecurity,new object[1]{ips});
+				object [] values = new Object[value.Count];
+				value.CopyTo(values);
+				iisIPSecurity.InvokeMember ("DomainDeny",BindingFlags.SetProperty,null,ipSecurity,new object[1]{values});
 			}
 		}
 	}
