@@ -213,8 +213,7 @@ namespace WebIPSetting
 
 			try
 			{
-				IIsIPSecurity ips = new IIsIPSecurity(root);
-				return ips;
+				return new IIsIPSecurity(root);
 			}
 			catch
 			{
